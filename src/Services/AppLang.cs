@@ -1,0 +1,9 @@
+/*
+ * Enumerates five interface language codes, one member per language.
+ */
+using System.Text.Json;
+
+namespace Hub_Manager.Services
+{
+    public enum AppLang { en, vi, ru, ko, zh }
+}
