@@ -14,8 +14,8 @@ using Xunit;
 namespace Hub_Manager.Tests
 {
     /// <summary>
-    /// Serves one zip on 127.0.0.1, holding the tuner's exe inside a top folder; any other path
-    /// answers 404.
+    /// Serves one zip on 127.0.0.1, holding the tuner's 2 Mb exe inside a top folder; any other
+    /// path answers 404.
     /// </summary>
     public sealed class ZipServer : IDisposable
     {
@@ -37,7 +37,7 @@ namespace Hub_Manager.Tests
             using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
             using (var writer = new StreamWriter(archive.CreateEntry("POE Tune Graphic/POE tune Graphic.exe").Open()))
             {
-                writer.Write("exe");
+                writer.Write(new string('x', 2 * 1024 * 1024));
             }
             byte[] body = zip.ToArray();
 
@@ -93,10 +93,12 @@ namespace Hub_Manager.Tests
             _processes.RefreshStates(new[] { app });
             Assert.True(app.IsInstalled);
             Assert.False(app.IsRunning);
+            Assert.Equal("(2 Mb)", app.AppSizeText);
 
             _processes.DeleteApp(app);
             Assert.False(Directory.Exists(_processes.GetAppDir(app)));
             Assert.False(app.IsInstalled);
+            Assert.Equal("(0 Mb)", app.AppSizeText);
         }
 
         [Fact]
