@@ -37,7 +37,7 @@ namespace Hub_Manager.UI
         /// <summary>
         /// The folders that WARN_UNSAFE_DIR_MSG recommends; running from anywhere else warns.
         /// </summary>
-        private static readonly string[] RecommendedDirs = { @"C:\KalandraHub", @"D:\KalandraHub" };
+        private static readonly string[] RecommendedDirs = new[] { @"C:\", @"D:\" }.Select(d => d + new SuiteManifest().SuiteName).ToArray();
 
         private readonly List<AppItem> _apps = AppCatalog.GetDefaultApps();
         private readonly AppInstallerService _installer = new AppInstallerService();
