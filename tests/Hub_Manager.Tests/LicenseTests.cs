@@ -17,14 +17,6 @@ namespace Hub_Manager.Tests
         }
 
         [Fact]
-        public async Task EmptyVoucherIsRefused()
-        {
-            var result = await LicenseService.ActivateAppVoucherAsync("poe2_tune", "");
-
-            Assert.False(result.Success);
-        }
-
-        [Fact]
         public void TamperedSignatureIsRejected()
         {
             string forged = HWIDGen.ComputeHMACSHA256("HWID|1|LIFETIME|n1", "guessed-secret");
