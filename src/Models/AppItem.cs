@@ -257,7 +257,7 @@ namespace Hub_Manager.Models
         public int InstallProgressPercent 
         { 
             get => _installProgressPercent; 
-            set { if (_installProgressPercent != value) { _installProgressPercent = value; OnPropertyChanged(); } }
+            set { if (_installProgressPercent != value) { _installProgressPercent = value; OnPropertyChanged(); OnPropertyChanged(nameof(ActionButtonText)); } }
         }
 
         private string _installProgressText = "Installing...";

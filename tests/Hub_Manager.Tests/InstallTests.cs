@@ -83,12 +83,15 @@ namespace Hub_Manager.Tests
         public async Task InstallsIntoTheAppFolderThenDeletes()
         {
             var app = Tuner(_server.ZipUrl);
-            var progress = new List<int>();
+            app.IsInstalling = true;
+            var labels = new List<string>();
+            app.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(AppItem.ActionButtonText)) labels.Add(app.ActionButtonText); };
 
-            Assert.True(await _installer.InstallAppAsync(app, _processes.GetAppDir(app), progress.Add));
+            Assert.True(await _installer.InstallAppAsync(app, _processes.GetAppDir(app), pct => app.InstallProgressPercent = pct));
 
             Assert.True(File.Exists(Path.Combine(_processes.GetAppDir(app), "POE tune Graphic.exe")));
-            Assert.Equal(100, progress[^1]);
+            Assert.Equal(string.Format(I18n.Get("ACTION_INSTALLING"), 100), labels[^1]);
+            app.IsInstalling = false;
 
             _processes.RefreshStates(new[] { app });
             Assert.True(app.IsInstalled);
