@@ -332,6 +332,9 @@ public partial class LicenseDialog : Window
                 UpdateStatusWithLicenseInfo(result);
                 // Leaves the green status visible for a moment before the dialog closes itself.
                 await Task.Delay(700);
+                // The user may have closed the dialog during the delay; a closed window takes no
+                // DialogResult.
+                if (!IsVisible) return;
                 DialogResult = true;
                 Close();
             }
@@ -384,6 +387,8 @@ public partial class LicenseDialog : Window
             // Keeps the server's success message on screen before the dialog closes.
             await Task.Delay(800);
             IsLicenseActivated = true;
+            // The dialog may have been closed during the delay; a closed window takes no DialogResult.
+            if (!IsVisible) return;
             DialogResult = true;
             Close();
         }
