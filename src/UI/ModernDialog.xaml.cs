@@ -64,9 +64,9 @@ namespace Hub_Manager.UI
             // Make window draggable
             this.MouseDown += (s, e) =>
             {
-                // Pressing anywhere on the chromeless window starts a drag, which stands in for
-                // the missing title bar.
-                if (e.ButtonState == System.Windows.Input.MouseButtonState.Pressed)
+                // Pressing the left button anywhere on the chromeless window starts a drag, which
+                // stands in for the missing title bar; DragMove needs the left button held.
+                if (e.LeftButton == System.Windows.Input.MouseButtonState.Pressed)
                 {
                     this.DragMove();
                 }
