@@ -113,6 +113,7 @@ namespace Hub_Manager.Services
                         }
                         return resp;
                     }
+                    lastResp?.Dispose();
                     lastResp = resp;
                 }
                 catch (Exception ex)
