@@ -45,7 +45,7 @@ namespace Hub_Manager.Core
                 : app.Name;
 
             // 1. Hub_Manager.exe's own Media/ folder (app exe location)
-            string exeDir = System.AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/');
+            string exeDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/');
             string primaryPath = Path.Combine(exeDir, "Media", appFolderName);
             if (Directory.Exists(primaryPath)) return primaryPath;
 
@@ -90,8 +90,8 @@ namespace Hub_Manager.Core
                 var files = Directory
                     .EnumerateFiles(folderPath, "*.*", SearchOption.TopDirectoryOnly)
                     .Where(f => SupportedExtensions.Contains(
-                        System.IO.Path.GetExtension(f).ToLowerInvariant()))
-                    .OrderBy(f => NaturalSortKey(System.IO.Path.GetFileName(f)))
+                        Path.GetExtension(f).ToLowerInvariant()))
+                    .OrderBy(f => NaturalSortKey(Path.GetFileName(f)))
                     .ToList();
 
                 // The list is fully built before any item is added, so an enumeration error leaves
@@ -101,7 +101,7 @@ namespace Hub_Manager.Core
                     items.Add(new MediaFileItem
                     {
                         FilePath = filePath,
-                        FileName = System.IO.Path.GetFileName(filePath)
+                        FileName = Path.GetFileName(filePath)
                     });
                 }
             }

@@ -303,9 +303,9 @@ namespace Hub_Manager.Models
         [JsonIgnore]
         public string BadgeTypeBorder => BadgeTypeText == "PAID" ? "#80f59e0b" : "#8034d399";
 
-        private System.Windows.Media.ImageSource? _appIconSource;
+        private ImageSource? _appIconSource;
         [JsonIgnore]
-        public System.Windows.Media.ImageSource? AppIconSource
+        public ImageSource? AppIconSource
         {
             get => _appIconSource;
             set { if (_appIconSource != value) { _appIconSource = value; OnPropertyChanged(); } }

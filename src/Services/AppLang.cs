@@ -1,7 +1,6 @@
 /*
  * Enumerates five interface language codes, one member per language.
  */
-using System.Text.Json;
 
 namespace Hub_Manager.Services
 {

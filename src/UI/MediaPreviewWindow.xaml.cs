@@ -194,7 +194,7 @@ namespace Hub_Manager.UI
             try
             {
                 // WorkArea is the primary screen's area, excluding the taskbar.
-                var screen = System.Windows.SystemParameters.WorkArea;
+                var screen = SystemParameters.WorkArea;
                 const double gap = 8;
                 double desiredX = hub.Left + hub.ActualWidth + gap;
                 // Example: hub.Left=1200 with ActualWidth 400 gives 1608, and 1608+480 exceeds a
