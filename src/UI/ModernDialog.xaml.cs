@@ -80,8 +80,7 @@ namespace Hub_Manager.UI
         public static void Show(string message, string? title = null, string iconType = "info", Window? owner = null)
         {
             var app = Application.Current;
-            var disp = app?.Dispatcher;
-            disp?.Invoke(() =>
+            app?.Dispatcher?.Invoke(() =>
             {
                 var dialog = new ModernDialog(message, title, isConfirm: false, iconType);
                 
@@ -106,7 +105,7 @@ namespace Hub_Manager.UI
         {
             // The result is null when there is no Application or dispatcher, and the ?? turns that
             // into false.
-            return ((System.Windows.Threading.DispatcherObject?)Application.Current)?.Dispatcher?.Invoke(() =>
+            return Application.Current?.Dispatcher?.Invoke(() =>
             {
                 var dialog = new ModernDialog(message, title, isConfirm: true, iconType, okText, cancelText);
                 
