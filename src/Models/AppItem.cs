@@ -40,12 +40,12 @@ namespace Hub_Manager.Models
             set { if (_description != value) { _description = value; OnPropertyChanged(); OnPropertyChanged(nameof(DisplayDescription)); } }
         }
 
-        private string _english = "";
+        private string _descriptionEn = "";
         [JsonPropertyName("english")] 
-        public string English 
+        public string DescriptionEn 
         { 
-            get => _english; 
-            set { if (_english != value) { _english = value; OnPropertyChanged(); OnPropertyChanged(nameof(DisplayDescription)); } }
+            get => _descriptionEn; 
+            set { if (_descriptionEn != value) { _descriptionEn = value; OnPropertyChanged(); OnPropertyChanged(nameof(DisplayDescription)); } }
         }
 
         private string _descriptionZh = "";
@@ -89,18 +89,18 @@ namespace Hub_Manager.Models
             {
                 // Picks the text for the current language, then falls back to English, then to
                 // Description, and finally to DescriptionZh. For example, with ru selected, a
-                // blank DescriptionRu and English "Tune", the result is "Tune". If every field is
-                // blank, the result is blank too.
+                // blank DescriptionRu and DescriptionEn "Tune", the result is "Tune". If every
+                // field is blank, the result is blank too.
                 string desc = I18n.CurrentLang switch
                 {
                     AppLang.vi => Description,
                     AppLang.ru => DescriptionRu,
                     AppLang.ko => DescriptionKo,
                     AppLang.zh => DescriptionZh,
-                    _ => English
+                    _ => DescriptionEn
                 };
 
-                if (string.IsNullOrWhiteSpace(desc)) desc = English;
+                if (string.IsNullOrWhiteSpace(desc)) desc = DescriptionEn;
                 if (string.IsNullOrWhiteSpace(desc)) desc = string.IsNullOrWhiteSpace(Description) ? DescriptionZh : Description;
                 return desc;
             }
